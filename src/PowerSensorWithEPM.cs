@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Agilent.Etms.Drivers;
 using Agilent.TMFramework.ComponentModel;
-using Agilent.TMFramework.ComponentModel.Design;
 using Agilent.Etms.Drivers.Interfaces;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
 

@@ -42,6 +42,7 @@ namespace Agilent.Etms.MeasurementDrivers
         public XsaSpectrumAnalyzer(IDirectIO directIO)
             : base(directIO)
         {
+            InitializeObjectVariables();
         }
 
         #region Helpers
@@ -1251,6 +1252,7 @@ namespace Agilent.Etms.MeasurementDrivers
             WriteDevice(":SYSTem:PRESet");
             //Make sure done presetting
             WaitForCalsToComplete();
+            InitializeObjectVariables();
 
             // Preset resets the instrument state, so the reference output is set again. After the
             // preset, automatic alignment is turned off.
