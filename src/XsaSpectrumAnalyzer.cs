@@ -338,7 +338,7 @@ namespace Agilent.Etms.MeasurementDrivers
             set
             {
                 WriteDevice("CALC:MARK:PEAK:THR:STATE 1");
-                WriteDevice("CALC:MARK:PEAK:THR " + value);
+                WriteDevice("CALC:MARK:PEAK:THR " + value.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -1070,7 +1070,7 @@ namespace Agilent.Etms.MeasurementDrivers
 
         public void MarkerToXPosition(double position)
         {
-            WriteDevice(string.Format("CALC:MARK:X {0}", position));
+            WriteDevice(string.Format(CultureInfo.InvariantCulture, "CALC:MARK:X {0}", position));
         }
 
         public void MarkerToPeak()
@@ -1314,13 +1314,14 @@ namespace Agilent.Etms.MeasurementDrivers
             // All the instruments we use have more than 30 seconds alignment time
             // Noise figure may need 4 minutes, but do not call NF cal routine
             int timeToWait = 30000;
+            bool aligned = true;
 
             switch (type)
             {
                 case "ALL":
 
-                    // The result of RunAllAlignments is ignored, and Align always returns true.
-                    RunAllAlignments();
+                    // Align returns false when RunAllAlignments reports an alignment failure.
+                    aligned = RunAllAlignments();
                     // RunAllAlignments has already waited and read the reply, so no further wait
                     // is needed.
                     timeToWait = 0;
@@ -1365,7 +1366,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     string input = ReadDevice();
                 }
             }
-            return true;
+            return aligned;
         }
 
         public void MarkerOffset()
@@ -1414,14 +1415,13 @@ namespace Agilent.Etms.MeasurementDrivers
                 }
             }
 
+            // The caller's timeout is restored before parsing, so a parse failure keeps it too.
+            TimeOut_ms = previousTimeout;
             string[] temp = buffer.Split(',');
             // Only the first numPoints fields are parsed, so any extra fields are ignored. If
             // fewer fields arrive than the point count, indexing temp throws.
             for (int i = 0; i < numPoints; i++)
                 tempValues[i] = Convert.ToDouble(temp[i], CultureInfo.InvariantCulture);
-            // The caller's timeout is only restored on the normal path. If parsing throws first,
-            // TimeOut_ms stays at 500.
-            TimeOut_ms = previousTimeout;
             return tempValues;
         }
         #endregion
@@ -1505,28 +1505,28 @@ namespace Agilent.Etms.MeasurementDrivers
                     // A null level leaves the instrument's current level unchanged. The same holds
                     // for slope when positiveSlope is null.
                     if (level != null)
-                        WriteDevice(string.Format("TRIG:{0}:LEV {1}", triggerTypeUsed, level));
+                        WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", triggerTypeUsed, level));
                     break;
 
                 case "External":
                     triggerTypeUsed = "EXT";
                     WriteDevice("TRIG:SOUR " + triggerTypeUsed);
                     if (level != null)
-                        WriteDevice(string.Format("TRIG:{0}:LEV {1}", triggerTypeUsed, level));
+                        WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", triggerTypeUsed, level));
                     break;
 
                 case "External1":
                     triggerTypeUsed = "EXT1";
                     WriteDevice("TRIG:SOUR " + triggerTypeUsed);
                     if (level != null)
-                        WriteDevice(string.Format("TRIG:{0}:LEV {1}", triggerTypeUsed, level));
+                        WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", triggerTypeUsed, level));
                     break;
 
                 case "External2":
                     triggerTypeUsed = "EXT2";
                     WriteDevice("TRIG:SOUR " + triggerTypeUsed);
                     if (level != null)
-                        WriteDevice(string.Format("TRIG:{0}:LEV {1}", triggerTypeUsed, level));
+                        WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", triggerTypeUsed, level));
                     break;
 
                 case "RFBurst":
@@ -1536,7 +1536,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     // Both burst names select absolute level mode.
                     WriteDevice(string.Format("TRIG:{0}:LEV:TYPE ABS", triggerTypeUsed));
                     if (level != null)
-                        WriteDevice(string.Format("TRIG:{0}:LEV:ABS {1}", triggerTypeUsed, level));
+                        WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV:ABS {1}", triggerTypeUsed, level));
                     break;
 
                 case "RelRFBurst":
@@ -1544,7 +1544,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     WriteDevice("TRIG:SOUR " + triggerTypeUsed);
                     WriteDevice(string.Format("TRIG:{0}:LEV:TYPE REL", triggerTypeUsed));
                     if (level != null)
-                        WriteDevice(string.Format("TRIG:{0}:LEV:REL {1}", triggerTypeUsed, level));
+                        WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV:REL {1}", triggerTypeUsed, level));
                     break;
 
                 default:
@@ -1565,7 +1565,7 @@ namespace Agilent.Etms.MeasurementDrivers
             if (delay_us != null)
             {
                 WriteDevice(string.Format("TRIG:{0}:DEL:STAT 1", triggerTypeUsed));
-                WriteDevice(string.Format("TRIG:{0}:DEL {1} us", triggerTypeUsed, delay_us));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:DEL {1} us", triggerTypeUsed, delay_us));
             }
             else if(triggerType != "FreeRun")
             {
@@ -1587,7 +1587,7 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             //Query for the X-Axis Peak Search and Y-Axis values
 
-            string response = QueryDevice(string.Format(":CALC:DATA:PEAKS? {0},{1},FREQ", threshold, excursion));
+            string response = QueryDevice(string.Format(CultureInfo.InvariantCulture, ":CALC:DATA:PEAKS? {0},{1},FREQ", threshold, excursion));
 
             // The first value is the number of peaks found, and the actual list of peaks follows.
             // Convert the string to strongly typed values
@@ -1596,14 +1596,14 @@ namespace Agilent.Etms.MeasurementDrivers
             // The first field is the peak count and may arrive in floating form, so it is parsed
             // as a double before narrowing; every peak after it takes two fields, frequency then
             // amplitude. Zero peaks gives an empty array and the loop never runs.
-            double[,] peaks = new double[Convert.ToInt16(Convert.ToDouble(temp[0])), 2];
+            double[,] peaks = new double[Convert.ToInt16(Convert.ToDouble(temp[0], CultureInfo.InvariantCulture)), 2];
             temp.RemoveAt(0);
             // peaks.Length counts both columns, so half of it is the number of rows. With a
             // response of "2,1e9,-10,2e9,-20" the array is 2x2 and temp[0..3] fill it in order.
             for (int i = 0; i < peaks.Length / 2; i++)
             {
-                peaks[i, 0] = Convert.ToDouble(temp[2 * i]);
-                peaks[i, 1] = Convert.ToDouble(temp[2 * i + 1]);
+                peaks[i, 0] = Convert.ToDouble(temp[2 * i], CultureInfo.InvariantCulture);
+                peaks[i, 1] = Convert.ToDouble(temp[2 * i + 1], CultureInfo.InvariantCulture);
             }
             return peaks;
         }

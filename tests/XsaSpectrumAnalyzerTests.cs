@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Agilent.Etms.Drivers;
 using Xunit;
 
@@ -43,6 +44,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             SimulatedInstrument analyzer = Simulated.With("*IDN?", Mxa, "DISP:WIND:TRAC:Y:SPAC?", "LOG",
                 "BAND:RES?", "+1.0E+005", "SWEEP:TIME?", "5.0E-01", "DET?", "POS");
             XsaSpectrumAnalyzer sa = new XsaSpectrumAnalyzer(analyzer);
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
             sa.Frequency_MHz = 1000;
             sa.FrequencySpan_MHz = 10;
@@ -65,7 +67,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             sa.AdcDitherState = true;
             sa.InputCouplingDCState = true;
             sa.PhNoiseOptimization = "Auto";
-            sa.PeakSearchThreshold = -60;
+            sa.PeakSearchThreshold = -60.5;
 
             Assert.Equal(new[] { "FREQ:CENT 1000 MHz", "FREQ:SPAN 10 MHz", "DISP:WIND:TRACE:Y:RLEV -10 dBm",
                 "DISP:WIND:TRACE:Y:RLEV 5 mV", "BAND:RES 0.1 MHZ", "BAND:VID:AUTO ON", "SWEEP:TIME 0.5 S",
@@ -73,7 +75,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
                 "POWER:GAIN:STATE ON", "*IDN?", "POWER:GAIN:BAND FULL", "AVERAGE:COUNT 20", "AVERAGE:STATE ON",
                 "*IDN?", ":TRAC:TYPE MAXH", "SENS:AVER:TYPE LOG", "DISP:WIND:TRAC:Y:SPAC LOG",
                 "DISP:WIND:TRAC:Y:SPAC?", "DISP:WIND:TRACE:Y:PDIV 5 dB", "ADC:DITH ON", ":INP:COUP DC",
-                ":SENSe:FREQuency:SYNThesis:AUTO:STATe ON", "CALC:MARK:PEAK:THR:STATE 1", "CALC:MARK:PEAK:THR -60" },
+                ":SENSe:FREQuency:SYNThesis:AUTO:STATe ON", "CALC:MARK:PEAK:THR:STATE 1", "CALC:MARK:PEAK:THR -60.5" },
                 analyzer.Commands);
             Assert.Equal(1000, sa.Frequency_MHz);
             Assert.Equal(10, sa.FrequencySpan_MHz);
@@ -182,11 +184,12 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             SimulatedInstrument analyzer = Simulated.With("*IDN?", Mxa, "CALC:MARK:Y?", "-20.5", "CALC:MARK:X?", "1.0E+09",
                 "CALC:MARK:FUNC:BAND:RIGH?", "2.0E+09", "CALC:MARK:FUNC:BAND:LEFT?", "1.5E+09");
             XsaSpectrumAnalyzer sa = new XsaSpectrumAnalyzer(analyzer);
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
             sa.MarkerType = "Normal";
             sa.MarkerFunction = "Noise";
             sa.MarkerToCenter();
-            sa.MarkerToXPosition(1000);
+            sa.MarkerToXPosition(1000.5);
             sa.MarkerToPeak();
             sa.MarkerToParameterPeak();
             sa.MarkerToNextPeak();
@@ -196,7 +199,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
 
             Assert.Equal(-20.5, sa.MarkerRead());
             Assert.Equal(1e9, sa.MarkerReadXAxis());
-            Assert.Equal(new[] { "CALC:MARK:STATE ON", "CALC:MARK:FUNC NOIS", "CALC:MARK:CENT", "CALC:MARK:X 1000",
+            Assert.Equal(new[] { "CALC:MARK:STATE ON", "CALC:MARK:FUNC NOIS", "CALC:MARK:CENT", "CALC:MARK:X 1000.5",
                 "CALC:MARK:PEAK:SEAR:MODE MAX", "CALC:MARK:MAX", "CALC:MARK:PEAK:SEAR:MODE PAR", "CALC:MARK:MAX",
                 "CALC:MARK:MAX:NEXT", "CALC:MARK:MAX:LEFT", "CALC:MARK:MAX:RIGHT", "*IDN?", "CALC:MARK:FUNC:BAND:RIGH?",
                 "CALC:MARK:FUNC:BAND:LEFT?", "CALC:MARK:FUNC:BAND:RIGH 3000000000", "CALC:MARK:FUNC:BAND:LEFT 1000000000",
@@ -240,14 +243,15 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
         public void ReadTrace_ReturnsThePointsAndGetPeaksThePairs()
         {
             SimulatedInstrument analyzer = Simulated.With("*OPC?", "1", "SWEEP:POINTS?", "+3", "TRACE?", "-1.5,-2.5,-3.5,-9",
-                ":CALC:DATA:PEAKS?", "2,1e9,-10,2e9,-20");
+                ":CALC:DATA:PEAKS?", "2.0E+00,1.5e9,-10.5,2e9,-20");
             XsaSpectrumAnalyzer sa = new XsaSpectrumAnalyzer(analyzer);
             sa.TimeOut_ms = 3000;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
             Assert.Equal(new[] { -1.5, -2.5, -3.5 }, sa.ReadTrace());
             Assert.Equal(3000, sa.TimeOut_ms);
-            Assert.Equal(new double[,] { { 1e9, -10 }, { 2e9, -20 } }, sa.GetPeaks(-60, 6));
-            Assert.Equal(":CALC:DATA:PEAKS? -60,6,FREQ", analyzer.Commands[analyzer.Commands.Count - 1]);
+            Assert.Equal(new double[,] { { 1.5e9, -10.5 }, { 2e9, -20 } }, sa.GetPeaks(-60.5, 6));
+            Assert.Equal(":CALC:DATA:PEAKS? -60.5,6,FREQ", analyzer.Commands[analyzer.Commands.Count - 1]);
             Assert.Throws<NotSupportedException>(() => sa.ReadTrace(new double[3]));
             Assert.Throws<NotSupportedException>(() => sa.MarkerOffset());
         }
@@ -267,12 +271,13 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
         {
             SimulatedInstrument analyzer = new SimulatedInstrument();
             XsaSpectrumAnalyzer sa = new XsaSpectrumAnalyzer(analyzer);
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
-            sa.TriggerSetup(XsaTriggerType.RelRFBurst, -20, true, 5);
+            sa.TriggerSetup(XsaTriggerType.RelRFBurst, -20.5, true, 5.5);
             sa.TriggerSetup("Line", null, null, null);
 
-            Assert.Equal(new[] { "TRIG:SOUR RFB", "TRIG:RFB:LEV:TYPE REL", "TRIG:RFB:LEV:REL -20", "TRIG:RFB:SLOP POS",
-                "TRIG:RFB:DEL:STAT 1", "TRIG:RFB:DEL 5 us", "TRIG:SOUR LINE", "TRIG:LINE:DEL:STAT 0" }, analyzer.Commands);
+            Assert.Equal(new[] { "TRIG:SOUR RFB", "TRIG:RFB:LEV:TYPE REL", "TRIG:RFB:LEV:REL -20.5", "TRIG:RFB:SLOP POS",
+                "TRIG:RFB:DEL:STAT 1", "TRIG:RFB:DEL 5.5 us", "TRIG:SOUR LINE", "TRIG:LINE:DEL:STAT 0" }, analyzer.Commands);
             Assert.Throws<Exception>(() => sa.TriggerSetup("Burst", null, null, null));
         }
 
@@ -332,14 +337,16 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             Assert.Equal(new[] { "CAL:AUTO OFF", "CAL:AUTO ON" }, analyzer.Commands);
         }
 
-        [Fact]
-        public void Align_AllReadsItsReplyThenTheCalibrationRegister()
+        [Theory]
+        [InlineData("0", true)]
+        [InlineData("+16", false)]
+        public void Align_AllReadsItsReplyThenTheCalibrationRegister(string calibrationRegister, bool aligned)
         {
-            SimulatedInstrument analyzer = Simulated.With("*IDN?", Mxa, "CAL:ALL?", "1", "STAT:QUES:CAL?", "0",
+            SimulatedInstrument analyzer = Simulated.With("*IDN?", Mxa, "CAL:ALL?", "1", "STAT:QUES:CAL?", calibrationRegister,
                 "STAT:OPER?", "8");
             XsaSpectrumAnalyzer sa = new XsaSpectrumAnalyzer(analyzer);
 
-            Assert.True(sa.Align("ALL"));
+            Assert.Equal(aligned, sa.Align("ALL"));
             Assert.Equal("8", sa.OperationalStatusByte);
             Assert.Equal(new[] { "*IDN?", "CAL:ALL?", "STAT:QUES:CAL?", "STAT:OPER?" }, analyzer.Commands);
         }
