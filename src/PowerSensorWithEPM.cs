@@ -52,6 +52,8 @@ namespace Agilent.Etms.MeasurementDrivers
                 {
                     mChannel = value;
                 }
+                // The cached sensor model belongs to the channel set before, so it is read again.
+                mModelNumber = "";
             }
             get
             {
@@ -62,8 +64,7 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             get
             {
-                // The model is cached after the first non-empty reply. Changing Channel later does
-                // not clear it, so the cached model may belong to the earlier channel.
+                // The model is cached after the first non-empty reply, until Channel is set again.
                 if (String.IsNullOrEmpty(mModelNumber))
                 {
                     StringBuilder sb = new StringBuilder("SERVice:SENSor");
