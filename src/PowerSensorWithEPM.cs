@@ -70,7 +70,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     StringBuilder sb = new StringBuilder("SERVice:SENSor");
                     // The numeric value of the channel enum goes into the command, so the enum
                     // values must match the meter's sensor numbering.
-                    sb.Append((Int32)Enum.Parse(typeof(PwrMtrChannel), Channel.ToString(), true));
+                    sb.Append((Int32)Channel);
                     sb.Append(":TYPE?");
                     mModelNumber = QueryDevice(sb.ToString());
                     return mModelNumber;
@@ -90,7 +90,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 if (isDualRange)
                 {
                     StringBuilder sb = new StringBuilder("SERVice:SENSor");
-                    sb.Append((Int32)Enum.Parse(typeof(PwrMtrChannel), Channel.ToString(), true));
+                    sb.Append((Int32)Channel);
                     sb.Append(":SNUM?");
                     return QueryDevice(sb.ToString());
                 }
@@ -402,9 +402,8 @@ namespace Agilent.Etms.MeasurementDrivers
         }
         public int GetErrorNumber()
         {
-            string errString = "";
+            string errString = GetError();
             int errNum = 0;
-            errString = GetError();
             try
             {
                 // The error number is taken from the text before the first comma. Non-numeric text
