@@ -54,13 +54,13 @@ namespace Agilent.Etms.MeasurementDrivers
             if (ModelNumber.Contains("N9030"))
                 timeToWait = 150000;    // PXA needs more time to alignment
             else
-                timeToWait = 60000;     // MAX needs only 1 minute to align
+                timeToWait = 60000;     // MXA needs only 1 minute to align
             // This is a query, so a reply is pending. The fixed sleep covers the alignment time
             // before the reply is read.
             WriteDevice("CAL:ALL?");
             System.Threading.Thread.Sleep(timeToWait);
             ReadDevice();
-            // Check ALIGN? Qeustionable Register
+            // Check ALIGN? Questionable Register
             int readValue;
             QueryDevice("STAT:QUES:CAL?", out readValue);
 
@@ -114,8 +114,7 @@ namespace Agilent.Etms.MeasurementDrivers
             }
             set 
             {
-                double val = value;
-                WriteDevice(string.Format(CultureInfo.InvariantCulture, "FREQ:CENT {0} MHz", val));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "FREQ:CENT {0} MHz", value));
                 mFrequency_MHz = value;
             }
         }
@@ -458,8 +457,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 if (mModelType == SpecAnalyzerModelType.UNKNOWN)
                 {
 
-                    string idnString = "";
-                    idnString = QueryDevice("*IDN?");
+                    string idnString = QueryDevice("*IDN?");
 
                     // The result is cached after the first query. Any identity that is not listed
                     // becomes UNSUPPORTED, and that is cached too, so there is no second query.
@@ -759,10 +757,8 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             get
             {
-                string statusString="";
                 WriteDevice("STAT:OPER?");
-                statusString = ReadDevice();
-                return statusString;
+                return ReadDevice();
             }
         }
 
@@ -772,19 +768,19 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             get
             {
-                string onOffText;
+                string sourceQuery;
                 if (ModelType == SpecAnalyzerModelType.MXA ||
                 ModelType == SpecAnalyzerModelType.PXA ||
                 ModelType == SpecAnalyzerModelType.UXA)
-                    onOffText = "ROSC:SOUR:TYPE?";
+                    sourceQuery = "ROSC:SOUR:TYPE?";
                 else
-                    onOffText = "ROSC:SOUR?";
+                    sourceQuery = "ROSC:SOUR?";
 
-                string OnOrOff = QueryDevice(onOffText);
+                string source = QueryDevice(sourceQuery);
 
-                if (OnOrOff == "INT")
+                if (source == "INT")
                     return "INT";
-                else if (OnOrOff == "EXT")
+                else if (source == "EXT")
                     return "EXT";
                 else
                     return "SENS";
@@ -798,15 +794,15 @@ namespace Agilent.Etms.MeasurementDrivers
                 if ((value == "SENS") && (ModelType == SpecAnalyzerModelType.PSA))
                     throw new Exception("Frequency Reference Type 'SENSE' not available with PSA models");
 
-                string onOffText;
+                string sourceCommand;
                 if (ModelType == SpecAnalyzerModelType.MXA ||
                 ModelType == SpecAnalyzerModelType.PXA ||
                 ModelType == SpecAnalyzerModelType.UXA)
-                    onOffText = "ROSC:SOUR:TYPE";
+                    sourceCommand = "ROSC:SOUR:TYPE";
                 else
-                    onOffText = "ROSC:SOUR";
+                    sourceCommand = "ROSC:SOUR";
 
-                WriteDevice(onOffText + " " + value);
+                WriteDevice(sourceCommand + " " + value);
             }
         }
         [Browsable(false)]
@@ -907,7 +903,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 
                 // Bit 1 of the questionable frequency register is set while the reference is
                 // unlocked.
-                if ((referenceState & (uint)2) != 0)
+                if ((referenceState & 2) != 0)
                 {
                     // the reference is unlocked
                     return false;
@@ -1142,8 +1138,8 @@ namespace Agilent.Etms.MeasurementDrivers
                     // In zero span the x axis is time, so a time position maps to a bucket index.
                     // For example, with 1001 points and a 0.1 s sweep, start = 0.005 s gives
                     // bucket 50.05. The result is clamped to [0, points].
-                    startPoint = Math.Max(0.0, start / SweepTime_s * (double)SweepNumPoints);
-                    stopPoint = Math.Min((double)SweepNumPoints, stop / SweepTime_s * (double)SweepNumPoints);
+                    startPoint = Math.Max(0.0, start / SweepTime_s * SweepNumPoints);
+                    stopPoint = Math.Min(SweepNumPoints, stop / SweepTime_s * SweepNumPoints);
                 }
                 else
                 {
@@ -1152,8 +1148,8 @@ namespace Agilent.Etms.MeasurementDrivers
                     // of 10 MHz gives startFreq = 995e6 Hz. Then start = 996e6 Hz with 1001 points
                     // maps to bucket 100.1.
                     double startFreq = (Frequency_MHz - FrequencySpan_MHz / 2.0) * 1e6;
-                    startPoint = Math.Max(0.0, (start - startFreq) / (FrequencySpan_MHz * 1e6) * (double)SweepNumPoints);
-                    stopPoint = Math.Min((double)SweepNumPoints, (stop - startFreq) / (FrequencySpan_MHz * 1e6) * (double)SweepNumPoints);
+                    startPoint = Math.Max(0.0, (start - startFreq) / (FrequencySpan_MHz * 1e6) * SweepNumPoints);
+                    stopPoint = Math.Min(SweepNumPoints, (stop - startFreq) / (FrequencySpan_MHz * 1e6) * SweepNumPoints);
                 }
                 // Stop is written before start, following the same order used below for the right
                 // edge.
@@ -1301,7 +1297,7 @@ namespace Agilent.Etms.MeasurementDrivers
 
 
         /// <summary>
-        /// Run's the Calibration Routine depending on the input.
+        /// Runs the Calibration Routine depending on the input.
         /// ALL for CAL:ALL
         /// RF for CAL:RF
         /// IF for CAL:IF
@@ -1363,7 +1359,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 // OFF produce no reply.
                 if (type != "OFF" && type != "ON")
                 {
-                    string input = ReadDevice();
+                    ReadDevice();
                 }
             }
             return aligned;
@@ -1391,11 +1387,11 @@ namespace Agilent.Etms.MeasurementDrivers
             //here as well
             OperationComplete();
 
-            int numPoints = 0;
+            int numPoints;
             // The point count is queried fresh here rather than taken from the cache, so a change
             // made elsewhere is still picked up.
             QueryDevice("SWEEP:POINTS?", out numPoints);
-            double[] tempValues = new double[numPoints];
+            double[] trace = new double[numPoints];
 
             WriteDevice("TRACE? TRACE1");
             string buffer = ReadDevice();
@@ -1417,12 +1413,12 @@ namespace Agilent.Etms.MeasurementDrivers
 
             // The caller's timeout is restored before parsing, so a parse failure keeps it too.
             TimeOut_ms = previousTimeout;
-            string[] temp = buffer.Split(',');
+            string[] fields = buffer.Split(',');
             // Only the first numPoints fields are parsed, so any extra fields are ignored. If
-            // fewer fields arrive than the point count, indexing temp throws.
+            // fewer fields arrive than the point count, indexing fields throws.
             for (int i = 0; i < numPoints; i++)
-                tempValues[i] = Convert.ToDouble(temp[i], CultureInfo.InvariantCulture);
-            return tempValues;
+                trace[i] = Convert.ToDouble(fields[i], CultureInfo.InvariantCulture);
+            return trace;
         }
         #endregion
 
@@ -1592,18 +1588,18 @@ namespace Agilent.Etms.MeasurementDrivers
             // The first value is the number of peaks found, and the actual list of peaks follows.
             // Convert the string to strongly typed values
             // make sure list is mutable
-            List<string> temp = new List<string>(response.Split(','));
+            List<string> fields = new List<string>(response.Split(','));
             // The first field is the peak count and may arrive in floating form, so it is parsed
             // as a double before narrowing; every peak after it takes two fields, frequency then
             // amplitude. Zero peaks gives an empty array and the loop never runs.
-            double[,] peaks = new double[Convert.ToInt16(Convert.ToDouble(temp[0], CultureInfo.InvariantCulture)), 2];
-            temp.RemoveAt(0);
+            double[,] peaks = new double[Convert.ToInt16(Convert.ToDouble(fields[0], CultureInfo.InvariantCulture)), 2];
+            fields.RemoveAt(0);
             // peaks.Length counts both columns, so half of it is the number of rows. With a
-            // response of "2,1e9,-10,2e9,-20" the array is 2x2 and temp[0..3] fill it in order.
+            // response of "2,1e9,-10,2e9,-20" the array is 2x2 and fields[0..3] fill it in order.
             for (int i = 0; i < peaks.Length / 2; i++)
             {
-                peaks[i, 0] = Convert.ToDouble(temp[2 * i], CultureInfo.InvariantCulture);
-                peaks[i, 1] = Convert.ToDouble(temp[2 * i + 1], CultureInfo.InvariantCulture);
+                peaks[i, 0] = Convert.ToDouble(fields[2 * i], CultureInfo.InvariantCulture);
+                peaks[i, 1] = Convert.ToDouble(fields[2 * i + 1], CultureInfo.InvariantCulture);
             }
             return peaks;
         }
